@@ -1,0 +1,33 @@
+using Jalvavik.Api.Core.Response;
+
+namespace Jalvavik.Api.PersonalInfo
+{
+    /// <summary>
+    /// Public operations on personal info. Most calls identify the owner by account and workspace.
+    /// </summary>
+    public interface IApiPersonalInfoService
+    {
+        Task<IApiResponse<PersonalInfoResponse>> GetPersonalInfoAsync(string infoId);
+        Task<IApiResponse<PersonalInfoResponse>> GetPersonalInfoAsync(string accountId, string workspaceId);
+
+        /// <summary>
+        /// One call covers both creating and updating, so callers do not need to check first
+        /// whether a record exists.
+        /// </summary>
+        Task<IApiResponse<PersonalInfoResponse>> CreateOrUpdatePersonalInfoAsync(string accountId, string workspaceId,
+            string firstName, string lastName);
+
+        Task<IApiResponseMessage> AddAddressAsync(string accountId, string workspaceId, string address, string country, string city, string postalCode);
+        /// <summary>
+        /// Deletes by address id alone, with no account or workspace given.
+        /// </summary>
+        Task<IApiResponseMessage> DeleteAddressAsync(string addressId);
+        Task<IApiResponseMessage> SetDefaultAddressAsync(string accountId, string workspaceId, string addressId);
+        Task<IApiResponseMessage> AddPhoneAsync(string accountId, string workspaceId, string phoneNumber);
+        /// <summary>
+        /// Deletes by phone id alone, with no account or workspace given.
+        /// </summary>
+        Task<IApiResponseMessage> DeletePhoneAsync(string phoneId);
+        Task<IApiResponseMessage> SetDefaultPhoneAsync(string accountId, string workspaceId, string phoneId);
+    }
+}
