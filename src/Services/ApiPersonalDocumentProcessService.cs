@@ -98,7 +98,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
         // One row more than the page size is requested, for example 21 rows for a page size of 20.
         // The extra row only shows whether another page exists beyond this one and is never
         // returned.
-        var results = await _apiPersonalDocumentProcessRepository.BrowseAsync(processType: processType, processStatusList: processStatusList, projectId: caller.ProjectId, workspaceId: caller.ForWorkspaceId, index: index, isForward: isForward, limit: pageSize + 1, search: search.NormalizeSearchText());
+        var results = await _apiPersonalDocumentProcessRepository.BrowseAsync(processType: processType, processStatusList: processStatusList, projectId: caller.ProjectId, workspaceId: caller.ForWorkspaceId, index: index, isForward: isForward, count: pageSize + 1, search: search.NormalizeSearchText());
 
         if (results.Any())
         {
@@ -161,7 +161,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
 
     public async Task<IApiListResponse<DocumentProcessOwnSummaryResponse>> ListDocumentProcessOwnSummariesAsync(PersonalInfoCallerIdentity caller)
     {
-        var currentProcesses = await _apiPersonalDocumentProcessRepository.GetOwnProcessesByAccountIdAsync(caller.AccountId, caller.ForWorkspaceId);
+        var currentProcesses = await _apiPersonalDocumentProcessRepository.GetOwnProcessesByAccountIdAsync(caller.AccountId, caller.ForWorkspaceId, Configurator.GetProcessTemplates(caller.ProjectName).Select(t => t.ProcessType).ToArray());
 
         // ToDictionary throws if the repository returns two processes of the same type for the
         // account, so at most one process per type is assumed here.

@@ -4,7 +4,6 @@ using Jalvavik.Api.Core.Response.Factory;
 using Jalvavik.Api.PersonalInfo.Abstract;
 using Jalvavik.Api.PersonalInfo.Dto;
 using Jalvavik.Api.PersonalInfo.Entity;
-using Jalvavik.Api.PersonalInfo.Options;
 using Jalvavik.Api.PersonalInfo.Repository;
 using Jalvavik.Core.Mapper;
 using Jalvavik.Core.Utils;

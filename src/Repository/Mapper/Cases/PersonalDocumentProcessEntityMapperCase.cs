@@ -1,5 +1,6 @@
 using Jalvavik.Api.Core.Exceptions;
 using Jalvavik.Api.Core.Types;
+using Jalvavik.Api.PersonalInfo.Abstract;
 using Jalvavik.Api.PersonalInfo.Dto;
 using Jalvavik.Api.PersonalInfo.Entity;
 using Jalvavik.Api.PersonalInfo.Extensions;
