@@ -1,6 +1,7 @@
 using System.Data.Common;
 using System.Net.Http.Headers;
 using Dapper;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -26,6 +27,8 @@ public class ExampleHost : IDisposable
     public string Database { get; } = "jv_test_" + Guid.NewGuid().ToString("N")[..12];
     public string FilesRoot { get; } = Path.Combine(Path.GetTempPath(), "jv_files_" + Guid.NewGuid().ToString("N"));
     private readonly bool _withJobs;
+    /// <summary>Extra configuration of the host's builder (e.g. logging), applied by Start.</summary>
+    public Action<IWebHostBuilder>? ConfigureBuilder { get; init; }
     private WebApplicationFactory<Program>? _factory;
 
     public ExampleHost(string driver, bool withJobs = false)
@@ -56,6 +59,7 @@ public class ExampleHost : IDisposable
         {
             if (!_withJobs) services.RemoveAll<IHostedService>();
         }));
+        if (ConfigureBuilder != null) factory = factory.WithWebHostBuilder(ConfigureBuilder);
         factory.Services.GetService(typeof(object)); // builds the host now
         return factory;
     }
