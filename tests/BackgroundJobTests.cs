@@ -59,6 +59,8 @@ public abstract class BackgroundJobTests<THost>(THost host) : IClassFixture<THos
             $"Process change ProcessStatusInReview of process {processId} handled for account {ExampleHost.UserAccount}"
         ];
         await WaitUntil(() => expected.All(host.Logs.Lines.Contains) && Pending(infoId, processId).Length == 0);
+        var lines = host.Logs.Lines.ToList();
+        Assert.True(lines.IndexOf(expected[0]) < lines.IndexOf(expected[1]), "changes are handled in the order they were recorded");
     }
 
     [Fact]

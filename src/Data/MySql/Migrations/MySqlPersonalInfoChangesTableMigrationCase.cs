@@ -24,7 +24,7 @@ CREATE TABLE IF NOT EXISTS PersonalInfoChanges (
     LinkedType      VARCHAR(10) NOT NULL,
     ChangeType      VARCHAR(50) NOT NULL,
     Processed       BOOLEAN NOT NULL DEFAULT FALSE,
-    CreatedAt       DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+    CreatedAt       DATETIME(6) NOT NULL DEFAULT CURRENT_TIMESTAMP(6)
 )");
         }
     }
