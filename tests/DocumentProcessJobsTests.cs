@@ -61,7 +61,7 @@ public abstract class DocumentProcessTestBase<THost>(THost host) : IClassFixture
     protected static string Doc(JsonNode process, int number, string property = "status") =>
         process["requestedDocuments"]!.AsArray().First(d => (int)d!["documentNumber"]! == number)![property]!.ToString();
 
-    /// <summary>The process's change records, sorted (CreatedAt has second precision on MariaDB).</summary>
+    /// <summary>The process's change types, sorted.</summary>
     protected List<string> Changes(string id)
     {
         using var db = Host.Connect();
