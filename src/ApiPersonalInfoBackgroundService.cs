@@ -21,7 +21,8 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
 
     /// <summary>
     /// The delay starts after a batch finishes, so the real cycle is 30 seconds plus processing
-    /// time. With a batch of 10, at most 10 records are handled per cycle.
+    /// time. With a batch of 10, at most 10 records, plus those that failed in the cycle before,
+    /// are fetched per cycle, so failing records do not hold back the rest.
     /// </summary>
     private readonly TimeSpan _processingInterval = TimeSpan.FromSeconds(30);
     private readonly int _batchSize = 10;
@@ -37,6 +38,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
         _monitoring.LogInformation($"Personal Info Background Service is starting.");
+        var failedRecords = 0;
 
         while (!stoppingToken.IsCancellationRequested)
         {
@@ -62,7 +64,8 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                     {
                         // Fetching or enumerating the batch can throw outside the per-record
                         // handler. That case is covered by the inner catch below.
-                        IEnumerable<PersonalInfoChangesEntity> pendingRecords = await changesRepository.GetUnprocessedAsync(_batchSize);
+                        IEnumerable<PersonalInfoChangesEntity> pendingRecords = await changesRepository.GetUnprocessedAsync(_batchSize + failedRecords);
+                        failedRecords = 0;
 
                         if (pendingRecords.Any())
                         {
@@ -123,7 +126,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                                     // account is missing or the linked type is unknown, so those
                                     // cases are logged once and never retried. Only a thrown
                                     // exception leaves the record unmarked, and it is then picked
-                                    // up again next cycle.
+                                    // up again next cycle, next to a full batch of others.
                                     await changesRepository.MarkAsProcessedAsync(record.Id);
 
                                     _monitoring.LogInformation($"Successfully processed change record {record.Id} for process {record.LinkedToId}");
@@ -140,6 +143,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                                 {
                                     // Rolling back both units of work here lets the loop go on to
                                     // the next record without leftover work from the failed one.
+                                    failedRecords++;
                                     infoUnitOfWork.RollbackActiveTransaction();
                                     authUnitOfWork.RollbackActiveTransaction();
                                     _monitoring.LogException($"Failed to process change record {record.Id} for process {record.LinkedToId}", ex);

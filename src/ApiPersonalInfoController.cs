@@ -90,10 +90,17 @@ public class ApiPersonalInfoController(
     [ApiRequiredPermission(PermPersonalInfoDocumentProcess)]
     [HttpDelete("address/{addressId}")]
     [ProducesResponseType(200, Type = typeof(IApiResponseMessage))]
-    public async Task<IActionResult> DeleteAddress([FromRoute(Name = "addressId")] string? addressId)
+    public async Task<IActionResult> DeleteAddress(
+        [FromRoute(Name = "addressId")] string? addressId,
+        [FromQuery(Name = "workspaceId")] string? workspaceId)
     {
+        if (workspaceId.IsValidUUID())
+        {
+            MetaData.ValidateWorkspaceLink(workspaceId);
+        }
+
         var deleteAddress =
-            await _apiPersonalInfoService.DeleteAddressAsync(addressId);
+            await _apiPersonalInfoService.DeleteAddressAsync(MetaData.AccountId, workspaceId, addressId);
 
         return deleteAddress.AsActionResult();
     }
@@ -119,10 +126,17 @@ public class ApiPersonalInfoController(
     [ApiRequiredPermission(PermPersonalInfoDocumentProcess)]
     [HttpDelete("phone/{phoneId}")]
     [ProducesResponseType(200, Type = typeof(IApiResponseMessage))]
-    public async Task<IActionResult> DeletePhone([FromRoute(Name = "phoneId")] string? phoneId)
+    public async Task<IActionResult> DeletePhone(
+        [FromRoute(Name = "phoneId")] string? phoneId,
+        [FromQuery(Name = "workspaceId")] string? workspaceId)
     {
+        if (workspaceId.IsValidUUID())
+        {
+            MetaData.ValidateWorkspaceLink(workspaceId);
+        }
+
         var deletePhone =
-            await _apiPersonalInfoService.DeletePhoneAsync(phoneId);
+            await _apiPersonalInfoService.DeletePhoneAsync(MetaData.AccountId, workspaceId, phoneId);
 
         return deletePhone.AsActionResult();
     }

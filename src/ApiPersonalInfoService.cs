@@ -145,9 +145,12 @@ namespace Jalvavik.Api.PersonalInfo
             return ApiResponseFactory.Create(ResponseErrorCode.Success, (string?)null);
         }
 
-        public async Task<IApiResponseMessage> DeleteAddressAsync(string addressId)
+        public async Task<IApiResponseMessage> DeleteAddressAsync(string accountId, string workspaceId, string addressId)
         {
-            if (!await _apiPersonalInfoRepository.DeleteAddressAsync(addressId))
+            WorkspaceRequiredValidator.ValidateRequiredWorkspaceId(Configurator, workspaceId);
+
+            var info = await _apiPersonalInfoRepository.GetPersonalInfoWithLinkAsync(accountId, workspaceId);
+            if (info == null || !info.Addresses.Any(a => a.Id == addressId) || !await _apiPersonalInfoRepository.DeleteAddressAsync(addressId))
             {
                 return ApiResponseFactory.Create(ResponseErrorCode.Failed, "Failed to delete address");
             }
@@ -183,9 +186,12 @@ namespace Jalvavik.Api.PersonalInfo
             return ApiResponseFactory.Create(ResponseErrorCode.Success, (string?)null);
         }
 
-        public async Task<IApiResponseMessage> DeletePhoneAsync(string phoneId)
+        public async Task<IApiResponseMessage> DeletePhoneAsync(string accountId, string workspaceId, string phoneId)
         {
-            if (!await _apiPersonalInfoRepository.DeletePhoneAsync(phoneId))
+            WorkspaceRequiredValidator.ValidateRequiredWorkspaceId(Configurator, workspaceId);
+
+            var info = await _apiPersonalInfoRepository.GetPersonalInfoWithLinkAsync(accountId, workspaceId);
+            if (info == null || !info.Phones.Any(p => p.Id == phoneId) || !await _apiPersonalInfoRepository.DeletePhoneAsync(phoneId))
             {
                 return ApiResponseFactory.Create(ResponseErrorCode.Failed, "Failed to delete phone");
             }
@@ -203,7 +209,7 @@ namespace Jalvavik.Api.PersonalInfo
                 return ApiResponseFactory.Create(ResponseErrorCode.Failed, "Failed to set default address, No personal info");
             }
 
-            if (!await _apiPersonalInfoRepository.SetDefaultAddressAsync(info.Id, addressId))
+            if (!info.Addresses.Any(a => a.Id == addressId) || !await _apiPersonalInfoRepository.SetDefaultAddressAsync(info.Id, addressId))
             {
                 return ApiResponseFactory.Create(ResponseErrorCode.Failed, "Failed to set default address");
             }
@@ -221,7 +227,7 @@ namespace Jalvavik.Api.PersonalInfo
                 return ApiResponseFactory.Create(ResponseErrorCode.Failed, "Failed to set default phone, No personal info");
             }
 
-            if (!await _apiPersonalInfoRepository.SetDefaultPhoneAsync(info.Id, phoneId))
+            if (!info.Phones.Any(p => p.Id == phoneId) || !await _apiPersonalInfoRepository.SetDefaultPhoneAsync(info.Id, phoneId))
             {
                 return ApiResponseFactory.Create(ResponseErrorCode.Failed, "Failed to set default phone");
             }

@@ -18,16 +18,10 @@ namespace Jalvavik.Api.PersonalInfo
             string firstName, string lastName);
 
         Task<IApiResponseMessage> AddAddressAsync(string accountId, string workspaceId, string address, string country, string city, string postalCode);
-        /// <summary>
-        /// Deletes by address id alone, with no account or workspace given.
-        /// </summary>
-        Task<IApiResponseMessage> DeleteAddressAsync(string addressId);
+        Task<IApiResponseMessage> DeleteAddressAsync(string accountId, string workspaceId, string addressId);
         Task<IApiResponseMessage> SetDefaultAddressAsync(string accountId, string workspaceId, string addressId);
         Task<IApiResponseMessage> AddPhoneAsync(string accountId, string workspaceId, string phoneNumber);
-        /// <summary>
-        /// Deletes by phone id alone, with no account or workspace given.
-        /// </summary>
-        Task<IApiResponseMessage> DeletePhoneAsync(string phoneId);
+        Task<IApiResponseMessage> DeletePhoneAsync(string accountId, string workspaceId, string phoneId);
         Task<IApiResponseMessage> SetDefaultPhoneAsync(string accountId, string workspaceId, string phoneId);
     }
 }

@@ -37,8 +37,7 @@ internal sealed class PersonalDocumentProcessEntityMapperCase
 
         document.Id = entity.Id;
         document.BlockedNote = entity.BlockedNote!;
-        // UpdatedAt must be set on saved entities, or reading .Value throws.
-        document.LastModified = entity.UpdatedAt!.Value;
+        document.LastModified = entity.UpdatedAt;
         document.SetStatus(entity.Status.AsTyped<ApiPersonalInfoDocumentProcessStatus>());
 
         return document;

@@ -64,14 +64,15 @@ public abstract class BackgroundJobTests<THost>(THost host) : IClassFixture<THos
     }
 
     [Fact]
-    public async Task FailingRecordStaysWhileTheRestOfItsBatchOfTenIsHandledAndRecordsWithoutResourceOrAccountAreRemoved()
+    public async Task FailingRecordsStayWithoutHoldingBackTheRestAndRecordsWithoutResourceOrAccountAreRemoved()
     {
         var from = host.Logs.Lines.Length;
-        string infoId = NewId(), strangerInfoId = NewId(), failing = NewId(), stranger = NewId(), last = NewId();
+        string infoId = NewId(), strangerInfoId = NewId(), stranger = NewId(), last = NewId();
+        var failing = Enumerable.Range(0, 10).Select(_ => NewId()).ToArray();
         var missing = Enumerable.Range(0, 8).Select(i => (Id: NewId(), Type: i % 2 == 0 ? "Process" : "Info")).ToArray();
         (string Id, string LinkedToId, string LinkedType, string ChangeType)[] records =
         [
-            (failing, infoId, "Info", "NotAChangeType"),
+            .. failing.Select(f => (f, infoId, "Info", "NotAChangeType")),
             (stranger, strangerInfoId, "Info", "InfoUpdated"),
             .. missing.Select(m => (m.Id, NewId(), m.Type, m.Type == "Process" ? "ProcessDeleted" : "InfoDeleted")),
             (last, infoId, "Info", "InfoCreated")
@@ -85,18 +86,18 @@ public abstract class BackgroundJobTests<THost>(THost host) : IClassFixture<THos
             db.Execute("INSERT INTO PersonalInfo (Id, AccountId, WorkspaceId, FirstName, LastName) VALUES (@Id, @AccountId, @WorkspaceId, 'Ada', 'Lovelace')",
                 new[] { new { Id = infoId, AccountId = AdminAccount, WorkspaceId = ExampleHost.Workspace },
                         new { Id = strangerInfoId, AccountId = "bbbbbbbb-0000-0000-0000-000000000009", WorkspaceId = ExampleHost.Workspace } }, tx);
-            // One minute apart, oldest first, so the batch order is known; the last one is the eleventh.
+            // One minute apart, oldest first, so the batch order is known: a first batch of ten failing records.
             db.Execute("INSERT INTO PersonalInfoChanges (Id, LinkedToId, LinkedType, ChangeType, CreatedAt) VALUES (@Id, @LinkedToId, @LinkedType, @ChangeType, @CreatedAt)",
                 records.Select((r, i) => new { r.Id, r.LinkedToId, r.LinkedType, r.ChangeType, CreatedAt = start.AddMinutes(i) }), tx);
             tx.Commit();
         }
 
-        var failed = $"Failed to process change record {failing} for process {infoId}";
+        var failed = $"Failed to process change record {failing[0]} for process {infoId}";
         await WaitUntil(() => Pending(last).Length == 0 && host.Logs.Lines.Count(l => l == failed) >= 2);
 
-        Assert.Equal([failing], Pending(records.Select(r => r.Id).ToArray()));
+        Assert.Equal(failing.Order(), Pending(records.Select(r => r.Id).ToArray()).Order());
         var logs = host.Logs.Lines[from..];
-        Assert.Equal(["Found 10 pending change records to process.", "Found 2 pending change records to process."],
+        Assert.Equal(["Found 10 pending change records to process.", "Found 20 pending change records to process."],
             logs.Where(l => l.StartsWith("Found ")).Take(2));
         Assert.Contains($"Auth account not found for record {stranger} type Info", logs);
         Assert.All(missing, m => Assert.Contains($"Resource not found for record {m.Id} type {m.Type}", logs));

@@ -177,7 +177,7 @@ public abstract class DocumentProcessJobsTests<THost>(THost host) : DocumentProc
     }
 
     [Fact]
-    public async Task SubmitFileDocumentsNeedBothFilesAnAllowedExtensionAndReuploadOverwrites()
+    public async Task SubmitFileDocumentsNeedBothFilesAnAllowedExtensionAndSizeAndReuploadOverwrites()
     {
         Reset();
         Assert.Equal("File is required", (await Json(await SubmitFiles(2, file: null)))["message"]!.ToString());
@@ -193,6 +193,10 @@ public abstract class DocumentProcessJobsTests<THost>(THost host) : DocumentProc
         Assert.Equal(fileUrl, again["requestedDocuments"]![1]!["content"]!["contentFiles"]!["fileUrl"]!.ToString());
         Assert.Equal("front again", File.ReadAllText(StoredFile(fileUrl)));
         Assert.Equal("InReview", Doc(again, 2));
+        var tooLarge = await SubmitFiles(2, content: new string('x', 5 * 1024 * 1024 + 1));
+        Assert.Equal(400, (int)tooLarge.StatusCode);
+        Assert.Equal("Failed to upsert file: the file is larger than 5 MB", (await Json(tooLarge))["message"]!.ToString());
+        Assert.Equal("front again", File.ReadAllText(StoredFile(fileUrl)));
         // the optional selfie needs only the one file, with its own extensions
         Assert.Equal(500, (int)(await SubmitFiles(3, file: "me.pdf", secondary: null)).StatusCode);
         Assert.Equal(200, (int)(await SubmitFiles(3, file: "me.png", secondary: null)).StatusCode);

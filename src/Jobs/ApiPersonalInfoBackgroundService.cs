@@ -24,8 +24,9 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
     /// </summary>
     private readonly TimeSpan _processingInterval = TimeSpan.FromSeconds(10);
     /// <summary>
-    /// At most this many records are fetched per pass, so a backlog of 35 records takes four
-    /// passes, roughly 30 seconds plus processing time.
+    /// At most this many records, plus those that failed in the pass before, are fetched per pass,
+    /// so failing records never hold back the rest and a backlog of 35 records takes four passes,
+    /// roughly 30 seconds plus processing time.
     /// </summary>
     private readonly int _batchSize = 10;
 
@@ -40,6 +41,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
         _monitoring.LogInformation("Personal Info Background Service is starting.");
+        var failedRecords = 0;
 
         while (!stoppingToken.IsCancellationRequested)
         {
@@ -60,7 +62,8 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
 
                 try
                 {
-                    var unprocessedChanges = await changesRepository.GetUnprocessedAsync(_batchSize);
+                    var unprocessedChanges = await changesRepository.GetUnprocessedAsync(_batchSize + failedRecords);
+                    failedRecords = 0;
                     // An empty batch skips straight to the delay.
                     if (unprocessedChanges.Any())
                     {
@@ -134,7 +137,8 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                             {
                                 // Rolling back per record lets the remaining records in the batch
                                 // continue; the failed record stays pending and is picked up
-                                // again.
+                                // again, next to a full batch of others.
+                                failedRecords++;
                                 infoUnitOfWork.RollbackActiveTransaction();
                                 authUnitOfWork.RollbackActiveTransaction();
                                 _monitoring.LogException($"Failed to process change record {record.Id} for process {record.LinkedToId}", ex);

@@ -456,6 +456,11 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
                             return null;
                         }
 
+                        if (file != null && maxSizeMb.HasValue && file.Length > maxSizeMb.Value * 1024L * 1024L)
+                        {
+                            throw new ApiBadRequestException($"Failed to upsert file: the file is larger than {maxSizeMb} MB");
+                        }
+
                         var fileResult = await _fileService.UpsertFileAsync((currentFileUrl ?? Guid.NewGuid().ToString()), file!, "personalInfoProcessFolder", allowedFileExtensions);
 
                         if (!fileResult.Code.IsSuccess())

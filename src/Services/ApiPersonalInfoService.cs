@@ -443,9 +443,8 @@ internal sealed class ApiPersonalInfoService : IApiPersonalInfoService
 
 
     /// <summary>
-    /// The address ID is passed to the repository together with the caller's record ID and is not
-    /// checked against the loaded addresses here. Whether it belongs to the record is left to the
-    /// repository call.
+    /// The address ID must be one of the caller's loaded addresses before the repository call
+    /// clears the old default, so an unknown or foreign ID changes nothing.
     /// </summary>
     public async Task<IApiResponseMessage> SetDefaultAddressAsync(PersonalInfoCallerIdentity caller, string addressId)
     {
@@ -455,7 +454,7 @@ internal sealed class ApiPersonalInfoService : IApiPersonalInfoService
             return ApiResponseFactory.Create(ResponseErrorCode.InternalServerError, "Failed to set default address, No personal info");
         }
 
-        bool success = await _apiPersonalInfoRepository.SetDefaultAddressAsync(info.Id, addressId);
+        bool success = info.Addresses.Any(a => a.Id == addressId) && await _apiPersonalInfoRepository.SetDefaultAddressAsync(info.Id, addressId);
         if (!success)
         {
             return ApiResponseFactory.Create(ResponseErrorCode.InternalServerError, "Failed to set default address");
@@ -466,8 +465,8 @@ internal sealed class ApiPersonalInfoService : IApiPersonalInfoService
 
 
     /// <summary>
-    /// The phone ID is not checked against the loaded phones here. Ownership is left to the
-    /// repository call with the caller's record ID.
+    /// The phone ID must be one of the caller's loaded phones before the repository call clears
+    /// the old default, so an unknown or foreign ID changes nothing.
     /// </summary>
     public async Task<IApiResponseMessage> SetDefaultPhoneAsync(PersonalInfoCallerIdentity caller, string phoneId)
     {
@@ -477,7 +476,7 @@ internal sealed class ApiPersonalInfoService : IApiPersonalInfoService
             return ApiResponseFactory.Create(ResponseErrorCode.InternalServerError, "Failed to set default phone, No personal info");
         }
 
-        bool success = await _apiPersonalInfoRepository.SetDefaultPhoneAsync(info.Id, phoneId);
+        bool success = info.Phones.Any(p => p.Id == phoneId) && await _apiPersonalInfoRepository.SetDefaultPhoneAsync(info.Id, phoneId);
         if (!success)
         {
             return ApiResponseFactory.Create(ResponseErrorCode.InternalServerError, "Failed to set default phone");
