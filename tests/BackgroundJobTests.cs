@@ -32,7 +32,7 @@ public class BackgroundJobHost : ExampleHost
 public class PostgreSqlBackgroundJobHost() : BackgroundJobHost("PostgreSql");
 public class MySqlBackgroundJobHost() : BackgroundJobHost("MySql");
 
-/// <summary>Job 27: the background job hands each traced change to the configurator and removes its record.</summary>
+/// <summary>The background job hands each traced change to the configurator and removes its record.</summary>
 public abstract class BackgroundJobTests<THost>(THost host) : IClassFixture<THost> where THost : BackgroundJobHost
 {
     private const string Query = $"?workspaceId={ExampleHost.Workspace}";

@@ -4,7 +4,7 @@ using Dapper;
 namespace Jalvavik.Api.PersonalInfo.Tests;
 
 /// <summary>
-/// Job 23: search and keyset paging of documentProcess/{processType}/list through each driver's own
+/// Search and keyset paging of documentProcess/{processType}/list through each driver's own
 /// SQL. Extra processes are copies of the user's real one with other ids, accounts and search texts.
 /// </summary>
 public abstract class DocumentProcessBrowseTests<THost>(THost host) : DocumentProcessTestBase<THost>(host) where THost : ExampleHost

@@ -80,7 +80,7 @@ public abstract class DocumentProcessTestBase<THost>(THost host) : IClassFixture
     }
 }
 
-/// <summary>Jobs 15–22 and 24–26: the document-process endpoints of the example host, over HTTP, on each driver.</summary>
+/// <summary>The document-process endpoints of the example host, over HTTP, on each driver.</summary>
 public abstract class DocumentProcessJobsTests<THost>(THost host) : DocumentProcessTestBase<THost>(host) where THost : ExampleHost
 {
     [Fact]

@@ -5,7 +5,7 @@ using Dapper;
 namespace Jalvavik.Api.PersonalInfo.Tests;
 
 /// <summary>
-/// Jobs 1–14: personal info, addresses and phones, run over HTTP against the example host with
+/// Personal info, addresses and phones, run over HTTP against the example host with
 /// bearer tokens, on each driver. user-token (workspace project) holds U, admin-token holds D,
 /// plain-token's project needs no workspace. Each test starts from no info for user-token.
 /// </summary>

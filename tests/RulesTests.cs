@@ -10,7 +10,7 @@ using F = Jalvavik.Api.PersonalInfo.Abstract.ApiPersonalInfoDocumentContentField
 
 namespace Jalvavik.Api.PersonalInfo.Tests;
 
-/// <summary>Issue 2: the rules the jobs rest on, through the module's own classes.</summary>
+/// <summary>The rules the jobs rest on, through the module's own classes.</summary>
 internal static class RulesTemplate
 {
     public static readonly PersonalInfoCallerIdentity Caller = new() { ProjectId = "p", ProjectName = "Example", AccountId = "a", ForWorkspaceId = "w" };

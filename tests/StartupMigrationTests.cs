@@ -7,7 +7,7 @@ using Dapper;
 namespace Jalvavik.Api.PersonalInfo.Tests;
 
 /// <summary>
-/// Job 0: the example host's start migrates its database in one transaction, on each driver. The older
+/// The example host's start migrates its database in one transaction, on each driver. The older
 /// databases come from tests/Data/old-schema-*.sql: the first three keys recorded, rows of the example's user.
 /// </summary>
 public abstract class StartupMigrationTests(string driver)
