@@ -19,10 +19,10 @@ namespace Jalvavik.Api.PersonalInfo
         private readonly ApiUnitOfWorkDbDriverOptions _dbDriverOptions;
 
         public ApiPersonalDocumentProcessRepository(
-            [FromKeyedServices("ApiPersonalInfoUnitOfWork")]
+            [FromKeyedServices(ApiPersonalInfoConsts.UnitOfWorkName)]
             IUnitOfWork<System.Data.IDbTransaction> unitOfWork,
 
-            [FromKeyedServices("ApiPersonalInfoDbDriverOptions")]
+            [FromKeyedServices(ApiPersonalInfoConsts.DbDriverOptions)]
             ApiUnitOfWorkDbDriverOptions dbDriverOptions
         )
         {

@@ -374,7 +374,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
                             // as an upload failure.
                             var validationResult = _fileService.ConstructFileMetadata(
                             file,
-                            "personalInfoProcessFolder",
+                            ApiPersonalInfoConsts.PersonalInfoProcessFolder,
                             maxSizeMb,
                             allowedFileExtensions,
                             fileId);
@@ -388,7 +388,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
                         var result = await _fileService.UpsertFileAsync(
                                     fileId,
                                     file,
-                                    "personalInfoProcessFolder",
+                                    ApiPersonalInfoConsts.PersonalInfoProcessFolder,
                                     allowedFileExtensions
                                 );
 

@@ -57,7 +57,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                     var configurator = serviceProvider.GetRequiredService<ISupportPersonalInfoConfigurator>();
                     // Two separately keyed units of work, one for personal-info data and one for
                     // auth data, each committed and rolled back on its own.
-                    var infoUnitOfWork = serviceProvider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>("ApiPersonalInfoUnitOfWork");
+                    var infoUnitOfWork = serviceProvider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>(ApiPersonalInfoConsts.UnitOfWorkName);
                     var authUnitOfWork = serviceProvider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>("ApiAuthUnitOfWork");
 
                     try

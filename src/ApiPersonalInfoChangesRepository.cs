@@ -14,7 +14,7 @@ namespace Jalvavik.Api.PersonalInfo
         private readonly IUnitOfWork<IDbTransaction> _unitOfWork;
 
         public ApiPersonalInfoChangesRepository(
-            [FromKeyedServices("ApiPersonalInfoUnitOfWork")]
+            [FromKeyedServices(ApiPersonalInfoConsts.UnitOfWorkName)]
             IUnitOfWork<System.Data.IDbTransaction> unitOfWork
         )
         {

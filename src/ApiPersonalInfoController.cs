@@ -17,7 +17,7 @@ namespace Jalvavik.Api.PersonalInfo;
 [ProducesResponseType(401, Type = typeof(IApiResponseMessage))]
 [ProducesResponseType(403, Type = typeof(IApiResponseMessage))]
 [ProducesResponseType(400)]
-[UnitOfWork<IDbTransaction>("ApiPersonalInfoUnitOfWork")]
+[UnitOfWork<IDbTransaction>(ApiPersonalInfoConsts.UnitOfWorkName)]
 public class ApiPersonalInfoController(
     IApiPersonalInfoService apiPersonalInfoService,
     IApiPersonalDocumentProcessService apiPersonalDocumentProcessService,

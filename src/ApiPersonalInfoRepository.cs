@@ -16,7 +16,7 @@ namespace Jalvavik.Api.PersonalInfo
         private readonly IUnitOfWork<IDbTransaction> _unitOfWork;
 
         public ApiPersonalInfoRepository(
-            [FromKeyedServices("ApiPersonalInfoUnitOfWork")]
+            [FromKeyedServices(ApiPersonalInfoConsts.UnitOfWorkName)]
             IUnitOfWork<System.Data.IDbTransaction> unitOfWork
         )
         {

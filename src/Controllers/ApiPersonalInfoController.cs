@@ -31,7 +31,7 @@ namespace Jalvavik.Api.PersonalInfo.Controllers;
 [ProducesResponseType(typeof(IApiResponseMessage), 401)]
 [ProducesResponseType(typeof(IApiResponseMessage), 403)]
 [ProducesResponseType(400)]
-[UnitOfWork<IDbTransaction>("ApiPersonalInfoUnitOfWork")]
+[UnitOfWork<IDbTransaction>(ApiPersonalInfoConsts.UnitOfWorkName)]
 public class ApiPersonalInfoController : BaseTokenProtectedController<IAuthContextMetaData>
 {
 // --- CAUTION! do not change the value of this const ---

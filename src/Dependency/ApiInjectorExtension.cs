@@ -51,7 +51,7 @@ namespace Jalvavik.Api.PersonalInfo.Dependency
             // The driver options are registered as a keyed singleton so other personal-info
             // components can look them up by this key without clashing with other modules'
             // drivers.
-            services.AddKeyedSingleton("ApiPersonalInfoDbDriverOptions", (serviceProvider, serviceKey) => new ApiUnitOfWorkDbDriverOptions
+            services.AddKeyedSingleton(ApiPersonalInfoConsts.DbDriverOptions, (serviceProvider, serviceKey) => new ApiUnitOfWorkDbDriverOptions
             {
                 DriverType = configurator.DriverType,
             });
@@ -59,7 +59,7 @@ namespace Jalvavik.Api.PersonalInfo.Dependency
             {
                 // This key must match the one UseApiPersonalInfo resolves, or the migration step
                 // cannot find its unit of work.
-                o.Key = "ApiPersonalInfoUnitOfWork";
+                o.Key = ApiPersonalInfoConsts.UnitOfWorkName;
                 configurator.ConfigureUnitOfWorkProvider(o);
             });
             // Only MySql and PostgreSql have migrators; any other driver throws here so a bad
@@ -67,10 +67,10 @@ namespace Jalvavik.Api.PersonalInfo.Dependency
             switch (configurator.DriverType)
             {
                 case UnitOfWorkDriverType.MySql:
-                    services.AddKeyedTransient<IApiDataMigrator<IDbTransaction>, ApiPersonalInfoDataMySqlMigrator>("ApiPersonalInfoDbMigrator");
+                    services.AddKeyedTransient<IApiDataMigrator<IDbTransaction>, ApiPersonalInfoDataMySqlMigrator>(ApiPersonalInfoConsts.DbMigratorName);
                     break;
                 case UnitOfWorkDriverType.PostgreSql:
-                    services.AddKeyedTransient<IApiDataMigrator<IDbTransaction>, ApiPersonalInfoDataPostgreSqlMigrator>("ApiPersonalInfoDbMigrator");
+                    services.AddKeyedTransient<IApiDataMigrator<IDbTransaction>, ApiPersonalInfoDataPostgreSqlMigrator>(ApiPersonalInfoConsts.DbMigratorName);
                     break;
                 default:
                     throw new ApiFatalException($"Unexpected driver type {configurator.DriverType}");
@@ -125,8 +125,8 @@ namespace Jalvavik.Api.PersonalInfo.Dependency
 
                 if (!skipMigrationCheck)
                 {
-                    var unitOfWork = provider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>("ApiPersonalInfoUnitOfWork");
-                    var migrator = provider.GetRequiredKeyedService<IApiDataMigrator<IDbTransaction>>("ApiPersonalInfoDbMigrator");
+                    var unitOfWork = provider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>(ApiPersonalInfoConsts.UnitOfWorkName);
+                    var migrator = provider.GetRequiredKeyedService<IApiDataMigrator<IDbTransaction>>(ApiPersonalInfoConsts.DbMigratorName);
                     var monitoring = provider.GetRequiredService<IMonitoringService>();
                     try
                     {

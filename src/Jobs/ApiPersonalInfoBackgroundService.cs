@@ -57,7 +57,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                 var configurator = provider.GetRequiredService<ISupportPersonalInfoConfigurator>();
                 // Two separate keyed units of work, one per database; they are committed and
                 // rolled back one after the other, not as one atomic transaction.
-                var infoUnitOfWork = provider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>("ApiPersonalInfoUnitOfWork");
+                var infoUnitOfWork = provider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>(ApiPersonalInfoConsts.UnitOfWorkName);
                 var authUnitOfWork = provider.GetRequiredKeyedService<IUnitOfWork<IDbTransaction>>("ApiAuthUnitOfWork");
 
                 try

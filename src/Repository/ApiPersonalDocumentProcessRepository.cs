@@ -16,7 +16,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
         private readonly IUnitOfWork<IDbTransaction> _unitOfWork;
         private readonly ApiUnitOfWorkDbDriverOptions _dbDriverOptions;
 
-        public ApiPersonalDocumentProcessRepository([FromKeyedServices("ApiPersonalInfoUnitOfWork")] IUnitOfWork<IDbTransaction> unitOfWork, [FromKeyedServices("ApiPersonalInfoDbDriverOptions")] ApiUnitOfWorkDbDriverOptions dbDriverOptions)
+        public ApiPersonalDocumentProcessRepository([FromKeyedServices(ApiPersonalInfoConsts.UnitOfWorkName)] IUnitOfWork<IDbTransaction> unitOfWork, [FromKeyedServices(ApiPersonalInfoConsts.DbDriverOptions)] ApiUnitOfWorkDbDriverOptions dbDriverOptions)
         {
             _unitOfWork = unitOfWork;
             _dbDriverOptions = dbDriverOptions;

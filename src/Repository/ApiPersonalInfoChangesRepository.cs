@@ -12,7 +12,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
     {
         private readonly IUnitOfWork<IDbTransaction> _unitOfWork;
 
-        public ApiPersonalInfoChangesRepository([FromKeyedServices("ApiPersonalInfoUnitOfWork")] IUnitOfWork<IDbTransaction> unitOfWork)
+        public ApiPersonalInfoChangesRepository([FromKeyedServices(ApiPersonalInfoConsts.UnitOfWorkName)] IUnitOfWork<IDbTransaction> unitOfWork)
         {
             _unitOfWork = unitOfWork;
         }

@@ -1,6 +1,7 @@
 using Dapper.Transaction;
 using Jalvavik.Api.Data;
 using Microsoft.Extensions.DependencyInjection;
+using Jalvavik.Api.PersonalInfo.Abstract;
 using Jalvavik.Api.PersonalInfo.Entity;
 using Jalvavik.Core.Extensions;
 using System.Data;
@@ -15,7 +16,7 @@ internal class ApiPersonalInfoRepository : IApiPersonalInfoRepository
 {
     private readonly IUnitOfWork<IDbTransaction> _unitOfWork;
 
-    public ApiPersonalInfoRepository([FromKeyedServices("ApiPersonalInfoUnitOfWork")] IUnitOfWork<IDbTransaction> unitOfWork)
+    public ApiPersonalInfoRepository([FromKeyedServices(ApiPersonalInfoConsts.UnitOfWorkName)] IUnitOfWork<IDbTransaction> unitOfWork)
     {
         _unitOfWork = unitOfWork;
     }

@@ -461,7 +461,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
                             throw new ApiBadRequestException($"Failed to upsert file: the file is larger than {maxSizeMb} MB");
                         }
 
-                        var fileResult = await _fileService.UpsertFileAsync((currentFileUrl ?? Guid.NewGuid().ToString()), file!, "personalInfoProcessFolder", allowedFileExtensions);
+                        var fileResult = await _fileService.UpsertFileAsync((currentFileUrl ?? Guid.NewGuid().ToString()), file!, ApiPersonalInfoConsts.PersonalInfoProcessFolder, allowedFileExtensions);
 
                         if (!fileResult.Code.IsSuccess())
                         {
@@ -850,13 +850,13 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
             // are passed over.
             if (contentFiles?.FileUrl?.IsValidStr() == true)
             {
-                await _fileService.DeleteFileAsync(document.Content.ContentFiles!.FileUrl!, "personalInfoProcessFolder");
+                await _fileService.DeleteFileAsync(document.Content.ContentFiles!.FileUrl!, ApiPersonalInfoConsts.PersonalInfoProcessFolder);
             }
 
             // Delete secondary file when it exists (GovernmentId documents)
             if (contentFiles?.SecondaryFileUrl?.IsValidStr() == true)
             {
-                await _fileService.DeleteFileAsync(document.Content.ContentFiles!.SecondaryFileUrl!, "personalInfoProcessFolder");
+                await _fileService.DeleteFileAsync(document.Content.ContentFiles!.SecondaryFileUrl!, ApiPersonalInfoConsts.PersonalInfoProcessFolder);
             }
         }
     }
