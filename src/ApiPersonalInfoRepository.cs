@@ -272,21 +272,21 @@ namespace Jalvavik.Api.PersonalInfo
         {
             return await _unitOfWork.WriteAsync(async transaction =>
             {
-                var query1 = @"
+                var resetQuery = @"
                 UPDATE PersonalAddress
                 SET IsDefault = @IsDefault, UpdatedAt = @UpdatedAt
                 WHERE PersonalInfoId = @PersonalInfoId";
 
                 // This must run before the second update; in the reverse order the new default
                 // would be cleared along with the others.
-                await transaction.ExecuteAsync(query1, new { IsDefault = false, UpdatedAt = DateTime.UtcNow, PersonalInfoId = personalInfoId });
+                await transaction.ExecuteAsync(resetQuery, new { IsDefault = false, UpdatedAt = DateTime.UtcNow, PersonalInfoId = personalInfoId });
 
-                var query2 = @"
+                var setQuery = @"
                 UPDATE PersonalAddress
                 SET IsDefault = @IsDefault, UpdatedAt = @UpdatedAt
                 WHERE Id = @Id AND PersonalInfoId = @PersonalInfoId";
 
-                var res = await transaction.ExecuteAsync(query2, new { IsDefault = true, UpdatedAt = DateTime.UtcNow, Id = addressId, PersonalInfoId = personalInfoId });
+                var res = await transaction.ExecuteAsync(setQuery, new { IsDefault = true, UpdatedAt = DateTime.UtcNow, Id = addressId, PersonalInfoId = personalInfoId });
 
                 return res > 0;
             }, false);
@@ -343,19 +343,19 @@ namespace Jalvavik.Api.PersonalInfo
         {
             return await _unitOfWork.WriteAsync(async transaction =>
             {
-                var query1 = @"
+                var resetQuery = @"
                 UPDATE PersonalPhone
                 SET IsDefault = @IsDefault, UpdatedAt = @UpdatedAt
                 WHERE PersonalInfoId = @PersonalInfoId";
 
-                await transaction.ExecuteAsync(query1, new { IsDefault = false, UpdatedAt = DateTime.UtcNow, PersonalInfoId = personalInfoId });
+                await transaction.ExecuteAsync(resetQuery, new { IsDefault = false, UpdatedAt = DateTime.UtcNow, PersonalInfoId = personalInfoId });
 
-                var query2 = @"
+                var setQuery = @"
                 UPDATE PersonalPhone
                 SET IsDefault = @IsDefault, UpdatedAt = @UpdatedAt
                 WHERE Id = @Id AND PersonalInfoId = @PersonalInfoId";
 
-                var res = await transaction.ExecuteAsync(query2, new { IsDefault = true, UpdatedAt = DateTime.UtcNow, Id = phoneId, PersonalInfoId = personalInfoId });
+                var res = await transaction.ExecuteAsync(setQuery, new { IsDefault = true, UpdatedAt = DateTime.UtcNow, Id = phoneId, PersonalInfoId = personalInfoId });
 
                 return res > 0;
             }, false);

@@ -391,20 +391,20 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
                         // every requested number exists in the template.
                         var cfTemplate = targetDocument.Content.ContentFields.First(tcf => tcf.ContentNumber == cf.ContentNumber);
 
-                        bool isNotNullOfEmptyOfWhitespace = cf.Value.IsValidStr();
+                        bool hasValue = cf.Value.IsValidStr();
                         var cfValidationRules = cfTemplate.ValidationRules;
 
-                        if (!isNotNullOfEmptyOfWhitespace && cfValidationRules.IsRequired)
+                        if (!hasValue && cfValidationRules.IsRequired)
                         {
                             throw new ApiBadRequestException($"Value required for content type {cfTemplate.Type}");
                         }
 
-                        if (isNotNullOfEmptyOfWhitespace && !cfTemplate.IsValidValue(cf.Value, countries))
+                        if (hasValue && !cfTemplate.IsValidValue(cf.Value, countries))
                         {
                             throw new ApiBadRequestException($"Invalid value {cf.Value} for content type {cfTemplate.Type}");
                         }
 
-                        if (isNotNullOfEmptyOfWhitespace && cfValidationRules.ValidationFormula != null)
+                        if (hasValue && cfValidationRules.ValidationFormula != null)
                         {
                             // Test the validation formula and collect error message if it fails
 
@@ -613,9 +613,9 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
         }
 
         // Validate document is not required
-        var templDoc = template.Documents.First(d => d.DocumentNumber == documentNumber);
+        var templateDocument = template.Documents.First(d => d.DocumentNumber == documentNumber);
 
-        if (templDoc.IsRequired)
+        if (templateDocument.IsRequired)
         {
             throw new ApiBadRequestException($"Document {documentNumber} is required and cannot be skipped");
         }

@@ -20,25 +20,25 @@ namespace Jalvavik.Api.PersonalInfo.Data.CodeMigrations
 
         public void ExecuteMigration(IServiceProvider scopedProvider)
         {
-            IApiPersonalDocumentProcessRepository pdpRepo = scopedProvider.GetRequiredService<IApiPersonalDocumentProcessRepository>();
+            IApiPersonalDocumentProcessRepository processRepository = scopedProvider.GetRequiredService<IApiPersonalDocumentProcessRepository>();
             IApiAccountService accountService = scopedProvider.GetRequiredService<IApiAccountService>();
 
             // The async calls are blocked on with .Result, because the migration interface is
             // synchronous.
-            var processes = pdpRepo.GetAllAsync().Result;
+            var processes = processRepository.GetAllAsync().Result;
 
             // Processes are handled one at a time with one account lookup each, so the count of
             // account calls grows with the table. An empty table does nothing.
             foreach (var process in processes)
             {
-                var process_account = accountService.GetCompleteAccountAsync(process.AccountId).Result;
+                var account = accountService.GetCompleteAccountAsync(process.AccountId).Result;
                 // A failed account lookup stops the whole migration and does not skip the row. A
                 // process left without ProjectId would break the later NOT NULL step.
-                if (process_account.IsApiSuccess)
+                if (account.IsApiSuccess)
                 {
-                    process.ProjectId = process_account.Response.ProjectId;
+                    process.ProjectId = account.Response.ProjectId;
                     // A false result from UpdateAsync is treated as fatal for the same reason.
-                    if (!(pdpRepo.UpdateAsync(process).Result))
+                    if (!processRepository.UpdateAsync(process).Result)
                     {
                         throw new InvalidOperationException("Failed to update process " + process.Id + " with project id " + process.ProjectId);
                     }
