@@ -37,7 +37,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
-        _monitoring.LogInformation($"Personal Info Background Service is starting.");
+        _monitoring.LogInformation("Personal Info Background Service is starting.");
         var failedRecords = 0;
 
         while (!stoppingToken.IsCancellationRequested)
@@ -157,7 +157,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                         // fails.
                         infoUnitOfWork.RollbackActiveTransaction();
                         authUnitOfWork.RollbackActiveTransaction();
-                        _monitoring.LogException($"Inner: Error processing pending change records", ex);
+                        _monitoring.LogException("Inner: Error processing pending change records", ex);
                     }
                 }
             }
@@ -165,7 +165,7 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
             {
                 // Catches failures in creating the scope or resolving services, so the loop keeps
                 // running instead of stopping the host.
-                _monitoring.LogException($"Outer: Error processing pending change records", ex);
+                _monitoring.LogException("Outer: Error processing pending change records", ex);
             }
 
             // Wait before next processing cycle
@@ -174,6 +174,6 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
 
         // Reached only when cancellation is seen at the loop check. A cancel during the delay
         // throws out of the method before this line.
-        _monitoring.LogInformation($"Personal Info Background Service is stopping.");
+        _monitoring.LogInformation("Personal Info Background Service is stopping.");
     }
 }

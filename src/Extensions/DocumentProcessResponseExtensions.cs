@@ -93,10 +93,8 @@ public static class DocumentProcessResponseExtensions
     {
         // A JSON literal "null" deserializes to null and is reported as a failure instead of
         // returned.
-        var documentsData = JsonSerializer.Deserialize<List<DocumentJsonData>>(jsonData)
+        return JsonSerializer.Deserialize<List<DocumentJsonData>>(jsonData)
             ?? throw new ApiInvalidOperationException("Unable to deserialize DocumentResponse");
-
-        return documentsData;
     }
 
     /// <summary>

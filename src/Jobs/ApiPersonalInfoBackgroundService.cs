@@ -151,14 +151,14 @@ public sealed class ApiPersonalInfoBackgroundService : BackgroundService
                     // Covers failures outside the per-record loop, such as fetching the batch.
                     infoUnitOfWork.RollbackActiveTransaction();
                     authUnitOfWork.RollbackActiveTransaction();
-                    _monitoring.LogException($"Inner: Error processing pending change records", ex);
+                    _monitoring.LogException("Inner: Error processing pending change records", ex);
                 }
             }
             catch (Exception ex)
             {
                 // Catches failures creating the scope or resolving services, so one bad pass never
                 // ends the loop.
-                _monitoring.LogException($"Outer: Error processing pending change records", ex);
+                _monitoring.LogException("Outer: Error processing pending change records", ex);
             }
 
             // Cancelling stoppingToken here throws out of ExecuteAsync, so the stopping message

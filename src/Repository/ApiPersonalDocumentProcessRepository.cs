@@ -82,7 +82,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
                         // "ana:* & lee:*" on PostgreSQL and "+ana* +lee*" elsewhere.
                         if (words.Length == 2)
                         {
-                            if (_dbDriverOptions!.DriverType == UnitOfWorkDriverType.PostgreSql)
+                            if (_dbDriverOptions.DriverType == UnitOfWorkDriverType.PostgreSql)
                             {
                                 queryData += " AND to_tsvector('simple', SearchText) @@ to_tsquery('simple', @SearchQuery)";
                                 queryParameters.Add("SearchQuery", words[0] + ":* & " + words[1] + ":*");
@@ -99,7 +99,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
 
                             // One word with inner spaces, or three or more words, is searched as
                             // an exact phrase instead of a prefix match.
-                            if (_dbDriverOptions!.DriverType == UnitOfWorkDriverType.PostgreSql)
+                            if (_dbDriverOptions.DriverType == UnitOfWorkDriverType.PostgreSql)
                             {
                                 queryData += " AND to_tsvector('simple', SearchText) @@ phraseto_tsquery('simple', @SearchQuery)";
                                 queryParameters.Add("SearchQuery", searchText);
@@ -113,7 +113,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
                     }
                     else if (searchText.Length > 2)
                     {
-                        if (_dbDriverOptions!.DriverType == UnitOfWorkDriverType.PostgreSql)
+                        if (_dbDriverOptions.DriverType == UnitOfWorkDriverType.PostgreSql)
                         {
                             queryData += " AND to_tsvector('simple', SearchText) @@ to_tsquery('simple', @SearchQuery)";
                             queryParameters.Add("SearchQuery", searchText + ":*"); //Postgresql search syntax
@@ -126,7 +126,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
                     }
                     else
                     {
-                        if (_dbDriverOptions!.DriverType == UnitOfWorkDriverType.PostgreSql)
+                        if (_dbDriverOptions.DriverType == UnitOfWorkDriverType.PostgreSql)
                         {
                             // ILIKE is PostgreSQL's case-insensitive LIKE; the other driver relies
                             // on the column collation for case.
@@ -230,7 +230,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
 
             // PostgreSQL needs the serialized Documents value cast to jsonb; other drivers store
             // it as given.
-            var innerJsonType = _dbDriverOptions!.DriverType == (UnitOfWorkDriverType)UnitOfWorkDriverType.PostgreSql ? "::jsonb" : "";
+            var innerJsonType = _dbDriverOptions.DriverType == UnitOfWorkDriverType.PostgreSql ? "::jsonb" : "";
 
 
             var query = $@"
@@ -240,7 +240,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
 
             // Returns false when no row was inserted; the false flag passed to WriteAsync is left
             // to its own meaning.
-            return await _unitOfWork!.WriteAsync(async (transaction) =>
+            return await _unitOfWork.WriteAsync(async (transaction) =>
             {
                 return await transaction.ExecuteAsync(query, entity) > 0;
             }, false);
@@ -255,7 +255,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
             // if no row matches.
             entity.UpdatedAt = DateTime.UtcNow;
 
-            var innerJsonType = _dbDriverOptions!.DriverType == (UnitOfWorkDriverType)UnitOfWorkDriverType.PostgreSql ? "::jsonb" : "";
+            var innerJsonType = _dbDriverOptions.DriverType == UnitOfWorkDriverType.PostgreSql ? "::jsonb" : "";
 
             var query = $@"
             UPDATE PersonalDocumentProcess
@@ -270,7 +270,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
                 UpdatedAt = @UpdatedAt
             WHERE Id = @Id";
 
-            return await _unitOfWork!.WriteAsync(async (transaction) =>
+            return await _unitOfWork.WriteAsync(async (transaction) =>
             {
                 // False means no row has that Id; all listed columns are overwritten from the
                 // entity, not merged.
@@ -295,7 +295,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
         {
             var query = $"DELETE FROM PersonalDocumentProcess WHERE Id = @{nameof(PersonalDocumentProcessEntity.Id)}";
 
-            return await _unitOfWork!.WriteAsync(async (transaction) =>
+            return await _unitOfWork.WriteAsync(async (transaction) =>
             {
                 return await transaction.ExecuteAsync(query, new { Id = processId }) > 0;
             }, false);

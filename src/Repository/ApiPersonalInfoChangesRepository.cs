@@ -108,7 +108,7 @@ namespace Jalvavik.Api.PersonalInfo.Repository
         {
             return await _unitOfWork.WriteAsync(async (transaction) =>
             {
-                return await transaction.ExecuteAsync($"DELETE FROM PersonalInfoChanges WHERE Id = @Id", new { Id = id }) > 0;
+                return await transaction.ExecuteAsync("DELETE FROM PersonalInfoChanges WHERE Id = @Id", new { Id = id }) > 0;
             }, false);
         }
     }

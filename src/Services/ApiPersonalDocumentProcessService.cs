@@ -461,7 +461,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
                             throw new ApiBadRequestException($"Failed to upsert file: the file is larger than {maxSizeMb} MB");
                         }
 
-                        var fileResult = await _fileService.UpsertFileAsync((currentFileUrl ?? Guid.NewGuid().ToString()), file!, ApiPersonalInfoConsts.PersonalInfoProcessFolder, allowedFileExtensions);
+                        var fileResult = await _fileService.UpsertFileAsync(currentFileUrl ?? Guid.NewGuid().ToString(), file!, ApiPersonalInfoConsts.PersonalInfoProcessFolder, allowedFileExtensions);
 
                         if (!fileResult.Code.IsSuccess())
                         {

@@ -2,6 +2,7 @@ using Dapper.Transaction;
 using Microsoft.Extensions.DependencyInjection;
 using Jalvavik.Api.Data;
 using Jalvavik.Api.Data.Migration;
+using Jalvavik.Api.PersonalInfo.Data.CodeMigrations;
 using Jalvavik.Api.PersonalInfo.Data.PostgreSql.Migrations;
 using Jalvavik.Monitoring.Abstract;
 using System.Data;
@@ -28,7 +29,7 @@ namespace Jalvavik.Api.PersonalInfo.Data.PostgreSql
             AddCase(new PostgreSqlPersonalDocumentProcessSearchMigrationCase());
             AddCase(new PostgreSqlPersonalAddressFullNameMigrationCase());
             AddCase(new PostgreSqlPersonalDocumentProcessProjectIdMigrationCase());
-            AddCase(new Jalvavik.Api.PersonalInfo.Data.CodeMigrations.PersonalDocumentProcessSetProjectIdMigrationCase());
+            AddCase(new PersonalDocumentProcessSetProjectIdMigrationCase());
             AddCase(new PostgreSqlPersonalDocumentProcessProjectIdNotNullMigrationCase());
             AddCase(new PostgreSqlPersonalAddressStateMigrationCase());
         }

@@ -51,7 +51,7 @@ internal sealed class ApiPersonalInfoDocumentProcessMapperCase : IMapperFromCase
                     throw new ApiFatalException("Invalid document template structure (expected ContentFields to be set for DataFields content type)");
                 }
 
-                var res = new DocumentResponse
+                return new DocumentResponse
                 {
                     DocumentNumber = documentTemplate.DocumentNumber,
                     DocumentTitle = documentTemplate.DocumentTitleKey.Translate(),
@@ -93,7 +93,6 @@ internal sealed class ApiPersonalInfoDocumentProcessMapperCase : IMapperFromCase
                     },
                     Note = null
                 };
-                return res;
             }).ToList(),
             Template = template
         };
