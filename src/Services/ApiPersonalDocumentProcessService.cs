@@ -328,7 +328,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
             throw new ApiBadRequestException($"Invalid document number: {request.DocumentNumber}");
         }
 
-        // Check number of and number of required content fields matches with template
+        // Check that the number of content fields matches the template
         if (targetDocument.Content.ContentFields?.Count != request.ContentFields?.Count)
         {
             throw new ApiBadRequestException($"Content fields count does not match with template for document: {request.DocumentNumber}. Expected: {targetDocument.Content.ContentFields?.Count}, Actual: {request.ContentFields?.Count}");
@@ -430,7 +430,7 @@ internal sealed class ApiPersonalDocumentProcessService : IApiPersonalDocumentPr
                         return cfTemplate;
                     }).ToList();
 
-                    // Validate data consistention
+                    // Validate data consistency
                     var validContentFields = template.Documents.First(d => d.DocumentNumber == request.DocumentNumber).ValidContentFieldsAsync;
 
                     if (validContentFields is not null)
